@@ -4,11 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using C;
+using D;
 using UnityEngine;
 
 public class ConfigManager
 {
-    public static Cn SignatureKey;
+    public static SignatureVerifier SignatureKey;
     private static ConfigManager instance;
     private Dictionary<System.Type, ConfigEntry> configs = new Dictionary<System.Type, ConfigEntry>();
 
@@ -18,8 +19,8 @@ public class ConfigManager
     /// </summary>
     static ConfigManager()
     {
-        CK modulus = new CK("6A9AEF0A37194DC92E3158279721C85D79EEC2A40378818D507C4A73E13AE98E98DA5278ACA2B699087C30F6E94481647FBB235D1068CABEC94CDD6C9AE87A5D62AEB4440EE8F805E098212E6A57623D2BC602E29A9460FD53B754C772BA3EACFA00C43CA11040FCE5FC302160FDED1C76FF02D4910CB2FF0493EE4D45CEF601", 0x10);
-        SignatureKey = new Cn(new CK("25", 0x10), modulus, false);
+        KeyBlob modulus = new KeyBlob("6A9AEF0A37194DC92E3158279721C85D79EEC2A40378818D507C4A73E13AE98E98DA5278ACA2B699087C30F6E94481647FBB235D1068CABEC94CDD6C9AE87A5D62AEB4440EE8F805E098212E6A57623D2BC602E29A9460FD53B754C772BA3EACFA00C43CA11040FCE5FC302160FDED1C76FF02D4910CB2FF0493EE4D45CEF601", 0x10);
+        SignatureKey = new SignatureVerifier(new KeyBlob("25", 0x10), modulus, false);
     }
 
     public static ConfigManager This
@@ -49,9 +50,8 @@ public class ConfigManager
     public static byte[] Hash(string xmlText)
     {
         byte[] buffer = Encoding.UTF8.GetBytes(xmlText);
-        c.ci hasher = new c.ci();
-        hasher.Update(buffer);
-        return hasher.A();
+        DigestHasher hasher = new DigestHasher();
+        return hasher.ComputeHash(buffer);
     }
 
     public bool IsLoaded<TTypeConfig>()
@@ -325,8 +325,8 @@ public class ConfigManager
         string xmlText = WWW.UnEscapeURL(signedText.Substring(length + 1));
         byte[] buffer = Hash(xmlText);
         byte[] hashFromHeader = CU.e(str);
-        byte[] expectedHash = new byte[SignatureKey.A()];
-        SignatureKey.a(hashFromHeader, 0, expectedHash, 0);
+        byte[] expectedHash = new byte[SignatureKey.GetOutputBlockSize()];
+        SignatureKey.ProcessBlock(hashFromHeader, 0, expectedHash, 0);
         // Accepts only when every hash byte equals the byte at the same index.
         if (!buffer.Where<byte>((value, index) => value != expectedHash[index]).Any<byte>())
         {

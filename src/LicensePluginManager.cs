@@ -281,7 +281,7 @@ public class LicensePluginManager : PluginManager
 		m_LicenseNonce = 0;
 		m_VersionCode = string.Empty;
 		m_PublicKeyBase64 = publicKey;
-		LoadPublicKey(saltBytes);
+		LoadPublicKey(publicKey);
 		m_PrefsObfuscator = new PrefsObfuscator(Encoding.ASCII.GetBytes(m_PublicKeyBase64));
 		m_RetriesUsed = MAX_LICENSE_RETRIES;
 		m_LicenseCheckTimestamp = DateTime.UtcNow.AddHours(-52.0);

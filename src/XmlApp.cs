@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using C;
+using Common;
 
 // ================
 // === BUNDLES ===
@@ -45,7 +46,7 @@ public abstract class XmlAppBundle
         {
             return true;
         }
-        return Ct.A(Platforms, buildTarget);
+        return BuildTargetExtensions.Contains(Platforms, buildTarget);
     }
 }
 
@@ -300,8 +301,19 @@ public class XmlAppSectionPackages : XmlSection
         }
         return
             this.Packages.Where(
-                g => Ct.A(g.Platforms, buildTarget) && g.TemplateId.Equals(packageId)).FirstOrDefault();
+                g => BuildTargetExtensions.Contains(g.Platforms, buildTarget) && g.TemplateId.Equals(packageId)).FirstOrDefault();
     }
+}
+
+[XmlType("Package")]
+public class XmlAppPackage
+{
+    [XmlArray, XmlArrayItem("Platform")]
+    public MagicBuildTarget[] Platforms;
+    [XmlAttribute]
+    public string TemplateId;
+    [XmlAttribute]
+    public string ProductIdentifier;
 }
 
 // =======================

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
+using C;
 
 /// <summary>
 /// App settings come from Assets/AppConfig in the editor and from bundle AppConfig in players. A
@@ -41,4 +46,91 @@ public class XmlSection
 {
     [XmlAttributeAttribute("noNamespaceSchemaLocation", Namespace="http://www.w3.org/2001/XMLSchema-instance")]
     public string IgnoreThisSchemaLocation;
+}
+
+/// <summary>
+/// Reads and writes the XML types of this assembly. A text is read as the type whose XmlType name is
+/// its root element's name.
+/// </summary>
+public static class XmlTools
+{
+    private static Dictionary<string, Type> types;
+
+    /// <summary>
+    /// Reads the text as the given type, or as the type its root element names when type is null.
+    /// Returns null when it can't; source names the text in the log.
+    /// </summary>
+    public static object LoadXmlFromString(string text, Type type, bool logErrors, string source)
+    {
+        try
+        {
+            using (XmlReader reader = XmlReader.Create(new StringReader(text)))
+            {
+                reader.MoveToContent();
+                if (type == null && !GetTypes().TryGetValue(reader.LocalName, out type))
+                {
+                    if (logErrors)
+                        CU.a("XmlTools: no type for element " + reader.LocalName + " in " + (source ?? "text"));
+                    return null;
+                }
+                return new XmlSerializer(type).Deserialize(reader);
+            }
+        }
+        catch (Exception e)
+        {
+            if (logErrors)
+                CU.a("XmlTools: could not read " + (source ?? "text") + ": " + e.Message);
+            return null;
+        }
+    }
+
+    public static T LoadXml<T>(string path, bool logErrors) where T : class
+    {
+        if (!File.Exists(path))
+        {
+            if (logErrors)
+                CU.a("XmlTools: file " + path + " not found");
+            return null;
+        }
+        return LoadXmlFromString(File.ReadAllText(path), null, logErrors, path) as T;
+    }
+
+    public static void SaveXml(string path, object value)
+    {
+        string folder = Path.GetDirectoryName(path);
+        if (!string.IsNullOrEmpty(folder))
+            Directory.CreateDirectory(folder);
+        using (StreamWriter writer = new StreamWriter(path))
+        {
+            new XmlSerializer(value.GetType()).Serialize(writer, value);
+        }
+    }
+
+    public static string GetXmlTypeName(Type type)
+    {
+        XmlTypeAttribute attribute = (XmlTypeAttribute)Attribute.GetCustomAttribute(type, typeof(XmlTypeAttribute), false);
+        return (attribute == null || string.IsNullOrEmpty(attribute.TypeName)) ? type.Name : attribute.TypeName;
+    }
+
+    public static IEnumerable<string> GetXmlTypeNames()
+    {
+        return GetTypes().Keys;
+    }
+
+    /// <summary>
+    /// The classes with an XmlType; where two share a name, the first keeps it.
+    /// </summary>
+    private static Dictionary<string, Type> GetTypes()
+    {
+        if (types == null)
+        {
+            types = new Dictionary<string, Type>();
+            foreach (Type type in typeof(XmlTools).Assembly.GetTypes())
+            {
+                if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(XmlTypeAttribute), false))
+                    types.TryAdd(GetXmlTypeName(type), type);
+            }
+        }
+        return types;
+    }
 }

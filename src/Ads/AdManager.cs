@@ -118,7 +118,7 @@ namespace Ads
             {
                 if (!l.E())
                 {
-                    PlatformHelper.B(LogCat.DIGA, "command succeeded, clearing data", null);
+                    PlatformHelper.LogInfo(LogCat.DIGA, "command succeeded, clearing data", null);
                     this.ClearStoredData();
                 }
                 // The profile is saved whether or not the stored data was cleared.
@@ -128,7 +128,7 @@ namespace Ads
 
         public void ClearLiveData()
         {
-            PlatformHelper.B(LogCat.DIGA, "clearing live data", null);
+            PlatformHelper.LogInfo(LogCat.DIGA, "clearing live data", null);
             foreach (AdSlotBase l in Slots)
             {
                 l.A();
@@ -137,26 +137,26 @@ namespace Ads
 
         public void ClearStoredData()
         {
-            PlatformHelper.B(LogCat.DIGA, "clearing stored data", null);
+            PlatformHelper.LogInfo(LogCat.DIGA, "clearing stored data", null);
             digaStore.A();
         }
 
         public DigaCommand BuildDigaCommand()
         {
-            if (!i())
+            if (!IsActive())
             {
                 return null;
             }
             DigaCommand k = digaStore.A(this);
             // When setting pS is on, the built data is discarded with the same call
             // ClearStoredData makes, and nothing is returned to send.
-            if (PlatformHelper.A(PlatformSettings.pS))
+            if (PlatformHelper.IsEnabled(PlatformSettings.pS))
             {
-                PlatformHelper.B(LogCat.DIGA, "Returning " + ((k == null) ? "empty " : string.Empty) + "diga command - DEV MODE -> not sending DIGA data", null);
+                PlatformHelper.LogInfo(LogCat.DIGA, "Returning " + ((k == null) ? "empty " : string.Empty) + "diga command - DEV MODE -> not sending DIGA data", null);
                 digaStore.A();
                 return null;
             }
-            PlatformHelper.B(LogCat.DIGA, (k == null) ? "Returning empty diga command" : "Returning diga command", null);
+            PlatformHelper.LogInfo(LogCat.DIGA, (k == null) ? "Returning empty diga command" : "Returning diga command", null);
             return k;
         }
 
@@ -208,7 +208,7 @@ namespace Ads
                 // error when it belongs to a different object. The first object keeps the key.
                 if (v[x] != w)
                 {
-                    PlatformHelper.a("Unexpected error. Please investigate.", null);
+                    PlatformHelper.LogError("Unexpected error. Please investigate.", null);
                 }
             }
             foreach (XmlAdGroup z in l.Groups)
@@ -218,7 +218,7 @@ namespace Ads
                 AdGroup ac = ScriptableObject.CreateInstance(typeof (AdGroup)) as AdGroup;
                 if (!ac)
                 {
-                    PlatformHelper.a(LogCat.DIGA, "Could not instantiate AdGroup.", null);
+                    PlatformHelper.LogError(LogCat.DIGA, "Could not instantiate AdGroup.", null);
                     return false;
                 }
                 ac.AdrectUv0.x = z.AdrectU0;
@@ -236,13 +236,13 @@ namespace Ads
                     GameObject af;
                     if (!v.TryGetValue(ad.ObjectName, out af) || af == null)
                     {
-                        PlatformHelper.b(LogCat.DIGA, "GameObject at '" + ad.ObjectName + "' not found.", null);
+                        PlatformHelper.LogWarning(LogCat.DIGA, "GameObject at '" + ad.ObjectName + "' not found.", null);
                         continue;
                     }
                     AdSlotBase[] ag = af.GetComponents<AdSlotBase>();
                     if (ag == null)
                     {
-                        PlatformHelper.b(LogCat.DIGA, "No AdSlots found on '" + af.name + "'.", af);
+                        PlatformHelper.LogWarning(LogCat.DIGA, "No AdSlots found on '" + af.name + "'.", af);
                         continue;
                     }
                     foreach (AdSlotBase ah in ag)
@@ -262,7 +262,7 @@ namespace Ads
                                 // vectors. Example: 24 floats give 8 vectors.
                                 if (ad.AdRects.Count % 12 != 0)
                                 {
-                                    PlatformHelper.b(LogCat.DIGA, "XmlAdSlot '" + ad.ObjectName + "' has an invalid AdRect Count of " + ad.AdRects.Count + " (should be a multiple of 12)", null);
+                                    PlatformHelper.LogWarning(LogCat.DIGA, "XmlAdSlot '" + ad.ObjectName + "' has an invalid AdRect Count of " + ad.AdRects.Count + " (should be a multiple of 12)", null);
                                     // The component keeps the Id and group just set but stays
                                     // disabled, and the next component on the object is tried.
                                     continue;
@@ -322,17 +322,17 @@ namespace Ads
 
         public void OnApplicationPause()
         {
-            PlatformHelper.B(LogCat.DIGA, "application goes to background, saving DIGA data", null);
+            PlatformHelper.LogInfo(LogCat.DIGA, "application goes to background, saving DIGA data", null);
             this.SaveToProfile(false);
         }
 
         public void SaveToProfile(bool k = false)
         {
-            if (!i())
+            if (!IsActive())
             {
                 return;
             }
-            PlatformHelper.B(LogCat.DIGA, "saving stored data to profile", null);
+            PlatformHelper.LogInfo(LogCat.DIGA, "saving stored data to profile", null);
             digaStore.b();
             // Passing true saves to the store but skips the ee step.
             if (!k)
@@ -344,7 +344,7 @@ namespace Ads
 
         public void SendDigaData()
         {
-            PlatformHelper.B(LogCat.DIGA, "AdManager.SendDigaData()", null);
+            PlatformHelper.LogInfo(LogCat.DIGA, "AdManager.SendDigaData()", null);
             DigaCommand k = BuildDigaCommand();
             if (k == null)
             {
@@ -370,7 +370,7 @@ namespace Ads
             dJ k = State.GetState<dJ>();
             if (k == null)
             {
-                PlatformHelper.a("AdManager.SetAdTextures failed, args == null", null);
+                PlatformHelper.LogError("AdManager.SetAdTextures failed, args == null", null);
                 return false;
             }
             ApplyTextures(k.Vy.Id, Slots, bannerProvider, adMaterials);
@@ -424,11 +424,11 @@ namespace Ads
                     }
                     else if (string.IsNullOrEmpty(o.AdGroup.Textures[s]))
                     {
-                        PlatformHelper.a(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): No Texture was assigned for '{2}'", o.AdGroup.name, o.AdGroup.Id, k), null);
+                        PlatformHelper.LogError(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): No Texture was assigned for '{2}'", o.AdGroup.name, o.AdGroup.Id, k), null);
                     }
                     else
                     {
-                        PlatformHelper.a(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): Could not load '{2}'", o.AdGroup.name, o.AdGroup.Id, o.AdGroup.Textures[s]), null);
+                        PlatformHelper.LogError(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): Could not load '{2}'", o.AdGroup.name, o.AdGroup.Id, o.AdGroup.Textures[s]), null);
                     }
                 }
                 // BannerId is refreshed even when no texture was applied.
@@ -441,7 +441,7 @@ namespace Ads
         {
             if (k == null)
             {
-                PlatformHelper.a(LogCat.DIGA, "TryAddAdSlot: slot is null", null);
+                PlatformHelper.LogError(LogCat.DIGA, "TryAddAdSlot: slot is null", null);
             }
             else if (!RegisterSlot(k))
             {
@@ -471,7 +471,7 @@ namespace Ads
         {
             if (k == null)
             {
-                PlatformHelper.a(LogCat.DIGA, "TryRemoveAdSlot: slot is null", null);
+                PlatformHelper.LogError(LogCat.DIGA, "TryRemoveAdSlot: slot is null", null);
             }
             else if (!UnregisterSlot(k))
             {
@@ -505,7 +505,7 @@ namespace Ads
                     int q;
                     if (!bannerGroupIndices.TryGetValue(o.AdGroup.BannerId, out q))
                     {
-                        PlatformHelper.B(LogCat.DIGA, "groupindex " + o.AdGroup.BannerId + " not found for banner", null);
+                        PlatformHelper.LogInfo(LogCat.DIGA, "groupindex " + o.AdGroup.BannerId + " not found for banner", null);
                         continue;
                     }
                     groupVisibleAreas[q] += o.VisibleArea;
@@ -545,7 +545,7 @@ namespace Ads
 
             if (k.AdGroup == null)
             {
-                PlatformHelper.a(LogCat.DIGA, "error, adgroup for slot " + k.Id + " is null", (k == null || k.gameObject == null) ? null : k.gameObject);
+                PlatformHelper.LogError(LogCat.DIGA, "error, adgroup for slot " + k.Id + " is null", (k == null || k.gameObject == null) ? null : k.gameObject);
                 return false;
             }
             if (k.AdGroup.BannerId == 0)
@@ -554,7 +554,7 @@ namespace Ads
                 if (k.AdGroup.BannerId == 0)
                 {
                     if (!k.AdGroup.Removeable)
-                        PlatformHelper.a(LogCat.DIGA, "error, no banner found for non-removeable slot " + k.Id + ", group " + k.AdGroup.Id, (k == null || k.gameObject == null) ? null : k.gameObject);
+                        PlatformHelper.LogError(LogCat.DIGA, "error, no banner found for non-removeable slot " + k.Id + ", group " + k.AdGroup.Id, (k == null || k.gameObject == null) ? null : k.gameObject);
                 
                     return false;
                 }
@@ -634,7 +634,7 @@ namespace Ads
                 }
                 if (!l)
                 {
-                    PlatformHelper.a("AdGroups have inconsistent Texture/Editions data. E.g. AdGroup " + k[0].Id + " and " + k[m].Id + ". Please investigate!", null);
+                    PlatformHelper.LogError("AdGroups have inconsistent Texture/Editions data. E.g. AdGroup " + k[0].Id + " and " + k[m].Id + ". Please investigate!", null);
                     break;
                 }
             }
@@ -668,7 +668,7 @@ namespace Ads
                 {
                     if (k.AdGroup == n.AdGroup)
                     {
-                        PlatformHelper.a(LogCat.DIGA, "Identical AdGroup used by multiple slots on '" + k.gameObject.name + "'.", k.gameObject);
+                        PlatformHelper.LogError(LogCat.DIGA, "Identical AdGroup used by multiple slots on '" + k.gameObject.name + "'.", k.gameObject);
                         return false;
                     }
                     if (k.AdGroup.Textures.Count == n.AdGroup.Textures.Count && k.AdGroup.Editions.Count == n.AdGroup.Editions.Count)
@@ -678,7 +678,7 @@ namespace Ads
                                                          return !x.Equals(n.AdGroup.Textures[i]);
                                                      }).Any())
                         {
-                            PlatformHelper.a(LogCat.DIGA, "Multiple AdSlots on '" + k.gameObject.name + "' use AdGroups with non matching Textures.", k.gameObject);
+                            PlatformHelper.LogError(LogCat.DIGA, "Multiple AdSlots on '" + k.gameObject.name + "' use AdGroups with non matching Textures.", k.gameObject);
                             return false;
                         }
                         if (k.AdGroup.Editions.Where(delegate(string x, int i)
@@ -686,13 +686,13 @@ namespace Ads
                                                          return !x.Equals(n.AdGroup.Editions[i]);
                                                      }).Any())
                         {
-                            PlatformHelper.a(LogCat.DIGA, "Multiple AdSlots on '" + k.gameObject.name + "' use AdGroups with non matching Editions.", k.gameObject);
+                            PlatformHelper.LogError(LogCat.DIGA, "Multiple AdSlots on '" + k.gameObject.name + "' use AdGroups with non matching Editions.", k.gameObject);
                             return false;
                         }
                     }
                     else
                     {
-                        PlatformHelper.a(LogCat.DIGA, "Multiple AdSlots on '" + k.gameObject.name + "' use AdGroups with a non matching amount of Editions or Textures.", k.gameObject);
+                        PlatformHelper.LogError(LogCat.DIGA, "Multiple AdSlots on '" + k.gameObject.name + "' use AdGroups with a non matching amount of Editions or Textures.", k.gameObject);
                         return false;
                     }
                 }
@@ -715,7 +715,7 @@ namespace Ads
                 {
                     if (k[l].Id == k[m].Id)
                     {
-                        PlatformHelper.a(LogCat.DIGA, string.Format("ERROR: duplicate adslot IDs ({0}) found on gameobjects '{1}' and '{2}'", k[l].Id, k[l].gameObject.name, k[m].gameObject.name), null);
+                        PlatformHelper.LogError(LogCat.DIGA, string.Format("ERROR: duplicate adslot IDs ({0}) found on gameobjects '{1}' and '{2}'", k[l].Id, k[l].gameObject.name, k[m].gameObject.name), null);
                     }
                 }
             }
@@ -732,7 +732,7 @@ namespace Ads
                 TextAsset m = LoadTextAsset(n);
                 if (m == null)
                 {
-                    PlatformHelper.b("could not load '" + n + "', loading xml instead", null);
+                    PlatformHelper.LogWarning("could not load '" + n + "', loading xml instead", null);
                 }
                 else
                 {
@@ -750,7 +750,7 @@ namespace Ads
                     }
                     catch (Exception q)
                     {
-                        PlatformHelper.a("deserialization of '" + n + "' failed, exception " + q + " " + q.InnerException, null);
+                        PlatformHelper.LogError("deserialization of '" + n + "' failed, exception " + q + " " + q.InnerException, null);
                     }
                     o.Close();
                 }
@@ -764,7 +764,7 @@ namespace Ads
                 string t = Encoding.UTF8.GetString(s);
                 if (t == null)
                 {
-                    PlatformHelper.a("could not load '" + r + "'", null);
+                    PlatformHelper.LogError("could not load '" + r + "'", null);
                     return null;
                 }
                 return XmlTools.LoadXmlFromString(t, null, true, null) as XmlAdScene;
@@ -805,7 +805,7 @@ namespace Ads
                 int l;
                 if (!bannerGroupIndices.TryGetValue(k.AdGroup.BannerId, out l))
                 {
-                    PlatformHelper.a(LogCat.DIGA, string.Format("banner {0} not found in groupindex list, list size = {1}", k.AdGroup.BannerId, bannerGroupIndices.Count), null);
+                    PlatformHelper.LogError(LogCat.DIGA, string.Format("banner {0} not found in groupindex list, list size = {1}", k.AdGroup.BannerId, bannerGroupIndices.Count), null);
                     return true;
                 }
                 bannerGroupIndices.Remove(k.AdGroup.BannerId);
