@@ -20,7 +20,7 @@ namespace GameServer
         /// </summary>
         public bool Take(string report)
         {
-            string[] lines = report.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = report.TrimEnd('\n').Split('\n');
             if (lines.Length < 2 || lines[0].Trim().Length == 0)
                 return false;
             List<KeyValuePair<int, float[]>> rows = new List<KeyValuePair<int, float[]>>();
