@@ -35,7 +35,6 @@ public static class Program
         game.AddComponent<Eq>().Profile = new XmlProfile { Player = new XmlPlayer { Nickname = "Player" } };
         game.AddComponent<ee>();
         game.AddComponent<Fx>();
-        game.AddComponent<Reporter>();
         GameObject board = new GameObject("Board");
         board.transform.parent = new GameObject("Stadium").transform;
         Slot("BannerLeft", board);
@@ -128,16 +127,6 @@ public static class Program
                     behaviour.SendMessage("FrameUpdate");
                 }
             }
-        }
-    }
-
-    private class Reporter : State
-    {
-        public override void OnEvent(object notification, ref bool handled)
-        {
-            LicensePluginManager.LicenseNotification licence = notification as LicensePluginManager.LicenseNotification;
-            if (licence != null)
-                Step("licence notification: licensed " + licence.Licensed);
         }
     }
 }

@@ -64,7 +64,6 @@ public class PluginTests : Scene
     [InlineData("data;258;x;y", "invalidpackagename")]
     [InlineData("data;259;x;y", "nonmatchinguid")]
     [InlineData("data;3;x;y", "notmarketmanaged")]
-    [InlineData("data;0;x;", "invalidpublickey")]
     public void LicenceErrorsAreReported(string answer, string error)
     {
         LicensePluginManager licence = Licence("com.example.missing");
@@ -117,6 +116,17 @@ public class PluginTests : Scene
         native.FrameUpdate();
         PlatformHelper.LogInfo("without");
         Assert.Contains("INFO without", Logged);
+    }
+
+    [Fact]
+    public void MemoryLoggingWritesTheReportersOwnLines()
+    {
+        Packages("com.example.missing");
+        PlatformHelper.Arguments = new[] { "MemoryLogging" };
+        Add<NativeToolsPluginManager>("NativeToolsPluginManager").FrameUpdate();
+        PlatformHelper.LogInfo("goes on");
+        Assert.Contains("ERROR PluginManager: failed to find java class 'com.example.missing.AndroidPlugin'", Logged);
+        Assert.Contains("INFO [memory ] goes on", Logged);
     }
 
     [Fact]

@@ -158,13 +158,12 @@ public abstract class Scene : IDisposable
     }
 
     /// <summary>
-    /// "&lt;hex&gt;x&lt;escaped xml&gt;" signed with the private key: the hash leads the block.
+    /// "&lt;hex&gt;x&lt;escaped xml&gt;": the header is hex(SHA1(xml)^d mod n).
     /// </summary>
     protected static string Sign(string xml, RSAParameters key)
     {
-        byte[] block = new byte[(key.Modulus.Length * 8 - 1) / 8];
-        SHA1.HashData(Encoding.UTF8.GetBytes(xml)).CopyTo(block, 0);
-        BigInteger signature = BigInteger.ModPow(new BigInteger(block, true, true), new BigInteger(key.D, true, true), new BigInteger(key.Modulus, true, true));
+        byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(xml));
+        BigInteger signature = BigInteger.ModPow(new BigInteger(hash, true, true), new BigInteger(key.D, true, true), new BigInteger(key.Modulus, true, true));
         return Convert.ToHexString(signature.ToByteArray(true, true)) + "x" + Uri.EscapeDataString(xml);
     }
 }

@@ -33,27 +33,21 @@ namespace D
 	{
 		private readonly BigInteger exponent;
 		private readonly BigInteger modulus;
-		private readonly bool forEncryption;
 
 		public SignatureVerifier(KeyBlob exponent, KeyBlob modulus, bool forEncryption)
 		{
 			this.exponent = exponent.Value;
 			this.modulus = modulus.Value;
-			this.forEncryption = forEncryption;
 		}
 
-		/// <summary>
-		/// (bits - 1) / 8 bytes when verifying, whole bytes of the modulus when encrypting.
-		/// </summary>
 		public int GetOutputBlockSize()
 		{
-			int bits = (int)modulus.GetBitLength();
-			return forEncryption ? (bits + 7) / 8 : (bits - 1) / 8;
+			return ((int)modulus.GetBitLength() - 1) / 8;
 		}
 
 		/// <summary>
-		/// Reads the input from inOff to its end as a big-endian number and writes the result
-		/// big-endian, right-aligned, into one output block.
+		/// Reads the input from inOff to its end as a big-endian number and writes the result's
+		/// big-endian bytes, without leading zeros, from outOff on; the rest of the block is zero.
 		/// </summary>
 		public void ProcessBlock(byte[] input, int inOff, byte[] output, int outOff)
 		{
@@ -62,7 +56,7 @@ namespace D
 			int size = GetOutputBlockSize();
 			int length = Math.Min(size, result.Length);
 			Array.Clear(output, outOff, size);
-			Array.Copy(result, result.Length - length, output, outOff + size - length, length);
+			Array.Copy(result, result.Length - length, output, outOff, length);
 		}
 	}
 

@@ -118,7 +118,21 @@ namespace Support
 
 		private static void Write(string level, LogCat? cat, string message, object context)
 		{
-			string memory = MemoryReportCallback == null ? string.Empty : "[memory " + MemoryReportCallback() + "] ";
+			MemoryReporter reporter = MemoryReportCallback;
+			string memory = string.Empty;
+			if (reporter != null)
+			{
+				// A line logged while the reporter runs is written without a memory figure.
+				MemoryReportCallback = null;
+				try
+				{
+					memory = "[memory " + reporter() + "] ";
+				}
+				finally
+				{
+					MemoryReportCallback = reporter;
+				}
+			}
 			string name = context is UnityEngine.Object ? ((UnityEngine.Object)context).name : null;
 			Console.WriteLine(level + (cat == null ? string.Empty : " [" + cat + "]") + " " + memory + message + (name == null ? string.Empty : " (" + name + ")"));
 		}

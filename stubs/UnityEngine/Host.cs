@@ -87,8 +87,6 @@ namespace UnityEngine
     /// </summary>
     public static class AndroidJNI
     {
-        private static bool pendingException;
-
         public static int AttachCurrentThread()
         {
             return 0;
@@ -97,13 +95,11 @@ namespace UnityEngine
         public static IntPtr FindClass(string name)
         {
             Type type = Find(name);
-            pendingException = type == null;
             return type == null ? IntPtr.Zero : type.TypeHandle.Value;
         }
 
         public static void ExceptionClear()
         {
-            pendingException = false;
         }
 
         internal static Type Find(string name)
