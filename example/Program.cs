@@ -11,7 +11,6 @@ using E;
 using e;
 using GameServer;
 using Magic;
-using Magic.Game.Common.Profile;
 using Support;
 using UnityEngine;
 
@@ -32,7 +31,7 @@ public static class Program
         dJ network = game.AddComponent<dJ>();
         network.Connection = new Connection(server);
         network.Vy.Id = settings["Edition"];
-        game.AddComponent<Eq>().Profile = new XmlProfile { Player = new XmlPlayer { Nickname = "Player" } };
+        Eq profiles = game.AddComponent<Eq>();
         game.AddComponent<ee>();
         game.AddComponent<Fx>();
         GameObject board = new GameObject("Board");
@@ -44,6 +43,8 @@ public static class Program
         LicensePluginManager license = new GameObject("LicensePluginManager").AddComponent<LicensePluginManager>();
         NativeToolsPluginManager native = new GameObject("NativeToolsPluginManager").AddComponent<NativeToolsPluginManager>();
         WebViewPluginManager web = new GameObject("WebViewPluginManager").AddComponent<WebViewPluginManager>();
+        profiles.A("Player");
+        Step("profile " + Eq.a("Player") + ": DIGA entries " + string.Join(", ", profiles.b().Diga.Select(x => x.BannerId + " " + string.Join(" ", x.Seconds.Select(s => s.ToString("0.000"))))));
 
         ConfigApp.Load();
         Step("app config: bundles " + string.Join(", ", ConfigApp.Get<XmlAppSectionBundles>().Bundles.Select(x => x.Id)) + "; package template main -> " + ConfigApp.Get<XmlAppSectionPackages>().GetPackageTemplate(PlatformHelper.GetPlatform(), "main.apk").ProductIdentifier);

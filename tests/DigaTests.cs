@@ -96,6 +96,23 @@ public class DigaTests : Scene
     }
 
     [Fact]
+    public void ASavedProfilesDataIsSentWithTheRunsOwn()
+    {
+        XmlProfile saved = Profile("Nick");
+        saved.Diga.Add(new XmlDigaEntry { BannerId = 1001, Seconds = new[] { 1f, 0f, 0f, 0f, 0f } });
+        saved.Diga.Add(new XmlDigaEntry { BannerId = 7, Seconds = new[] { 0f, 0f, 0f, 0f, 2f } });
+        XmlTools.SaveXml("Profiles/Nick.xml", saved);
+        AdManager ads = Shown(null);
+
+        State.GetState<Eq>().A("Nick");
+        ads.SendDigaData();
+        Frame();
+        Assert.Equal(new[] { 1f, 0f, 0.1f, 0f, 0f }, Server.Exposure["Nick"][1001]);
+        Assert.Equal(2f, Server.Exposure["Nick"][7][4]);
+        Assert.Contains("<Diga />", File.ReadAllText("Profiles/Nick.xml"));
+    }
+
+    [Fact]
     public void ClearingEmptiesTheLiveAndTheStoredData()
     {
         AdManager ads = Shown(null);

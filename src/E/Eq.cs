@@ -14,6 +14,24 @@ namespace E
             return Profile;
         }
 
+        /// <summary>
+        /// Makes the player's saved profile the current one, or a new profile with that nickname
+        /// when none is saved.
+        /// </summary>
+        public void A(string k)
+        {
+            Profile = XmlTools.LoadXml<XmlProfile>(a(k), false) ?? new XmlProfile { Player = new XmlPlayer { Nickname = k } };
+            ControlNode.SendNotification(new ER(), true);
+        }
+
+        /// <summary>
+        /// Where a player's profile is saved.
+        /// </summary>
+        public static string a(string k)
+        {
+            return "Profiles/" + k + ".xml";
+        }
+
         public class ER
         {
         }

@@ -41,7 +41,7 @@ namespace Magic
             XmlProfile k = State.GetState<Eq>().b();
             if (k == null)
                 return;
-            string l = "Profiles/" + k.Player.Nickname + ".xml";
+            string l = Eq.a(k.Player.Nickname);
             XmlTools.SaveXml(l, k);
             PlatformHelper.LogInfo("profile saved to " + l);
         }
