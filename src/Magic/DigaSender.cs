@@ -26,13 +26,12 @@ namespace Magic
 
     /// <summary>
     /// Sends DIGA commands over the connection to the game server. An answer comes when the
-    /// connection is pumped; a refused command is sent again while retries are left.
+    /// connection is pumped.
     /// </summary>
     public class FW
     {
         private readonly Fl listener;
         private readonly Connection connection;
-        private int retries;
         private bool wait = true;
         private readonly List<DigaCommand> sending = new List<DigaCommand>();
 
@@ -40,7 +39,6 @@ namespace Magic
         {
             listener = k;
             connection = l;
-            retries = m;
         }
 
         /// <summary>
@@ -54,7 +52,13 @@ namespace Magic
         public void A(DigaCommand k)
         {
             sending.Add(k);
-            Send(k);
+            connection.Send(k.GetReport(), delegate(bool l)
+            {
+                PlatformHelper.LogInfo(LogCat.DIGA, "server " + (l ? "took" : "refused") + " the DIGA data of " + k.Player);
+                sending.Remove(k);
+                k.failed = !l;
+                listener.A(k);
+            });
             if (wait)
                 a();
         }
@@ -77,23 +81,6 @@ namespace Magic
                 a();
                 return sending.Count == 0;
             };
-        }
-
-        private void Send(DigaCommand k)
-        {
-            connection.Send(k.GetReport(), delegate(bool l)
-            {
-                if (!l && retries > 0)
-                {
-                    retries--;
-                    Send(k);
-                    return;
-                }
-                PlatformHelper.LogInfo(LogCat.DIGA, "server " + (l ? "took" : "refused") + " the DIGA data of " + k.Player);
-                sending.Remove(k);
-                k.failed = !l;
-                listener.A(k);
-            });
         }
     }
 
