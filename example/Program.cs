@@ -111,23 +111,12 @@ public static class Program
     }
 
     /// <summary>
-    /// One frame of Unity's player loop: the clock moves on, and every enabled behaviour gets Update
-    /// and FrameUpdate.
+    /// Frames of Unity's player loop at 30 frames a second.
     /// </summary>
     private static void Frames(int count)
     {
+        Time.deltaTime = 1f / 30f;
         for (int i = 0; i < count; i++)
-        {
-            Time.deltaTime = 1f / 30f;
-            Time.time += Time.deltaTime;
-            foreach (Behaviour behaviour in UnityEngine.Object.FindObjectsOfType(typeof(Behaviour)))
-            {
-                if (behaviour.enabled)
-                {
-                    behaviour.SendMessage("Update");
-                    behaviour.SendMessage("FrameUpdate");
-                }
-            }
-        }
+            PlayerLoop.Frame();
     }
 }

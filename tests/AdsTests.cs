@@ -65,14 +65,14 @@ public class AdsTests : Scene
         Game();
         ControlNode.SendNotification(new bq(), true);
 
-        Frame();
+        PlayerLoop.Frame();
         Assert.Equal(4f, a.VisibleArea);
-        Frame();
+        PlayerLoop.Frame();
         Assert.Equal(new[] { 0f, 0f, 0f, 0.1f, 0f }, a.Exposure);
         Assert.Equal(new[] { 0f, 0.1f, 0f, 0f, 0f }, b.Exposure);
         b.renderer.enabled = false;
-        Frame();
-        Frame();
+        PlayerLoop.Frame();
+        PlayerLoop.Frame();
         Assert.Equal(0.1f, a.Exposure[4]);
     }
 
@@ -91,8 +91,8 @@ public class AdsTests : Scene
         c.AdRects = b.AdRects;
         c.enabled = true;
 
-        Frame();
-        Frame();
+        PlayerLoop.Frame();
+        PlayerLoop.Frame();
         Assert.Equal(0.1f, b.Exposure[2]);
         Assert.Equal(0.1f, c.Exposure[2]);
     }

@@ -22,8 +22,8 @@ public class DigaTests : Scene
         Layout("S", Group(1, false, Rect("S|A", 1, 1, 1)), Group(2, false, Rect("S|B", 2, 1, 1)));
         AdManager ads = Game(profile);
         ControlNode.SendNotification(new bq(), true);
-        Frame();
-        Frame();
+        PlayerLoop.Frame();
+        PlayerLoop.Frame();
         return ads;
     }
 
@@ -41,18 +41,18 @@ public class DigaTests : Scene
         Assert.Equal(0f, a.Exposure[2]);
         Assert.Empty(Server.Exposure);
 
-        Frame();
+        PlayerLoop.Frame();
         Assert.Equal(new[] { 0f, 0f, 0.1f, 0f, 0f }, Server.Exposure["Nick"][1001]);
         Assert.Empty(ads.GetStore().a().Entries);
         Assert.True(File.Exists("Profiles/Nick.xml"));
 
-        Frame();
+        PlayerLoop.Frame();
         ads.SendDigaData();
         ControlNode.SendNotification(new FT(), true);
         Assert.Equal(0.3f, Server.Exposure["Nick"][1002][2], 5);
-        Frame();
+        PlayerLoop.Frame();
         ads.SendDigaData();
-        Frame();
+        PlayerLoop.Frame();
         Assert.Equal(0.4f, Server.Exposure["Nick"][1002][2], 5);
     }
 
@@ -61,7 +61,7 @@ public class DigaTests : Scene
     {
         AdManager ads = Shown(Profile(" "));
         ads.SendDigaData();
-        Frame();
+        PlayerLoop.Frame();
         Assert.Empty(Server.Exposure);
         Assert.Equal(2, ads.GetStore().a().Entries.Count);
 
@@ -89,9 +89,9 @@ public class DigaTests : Scene
         State.GetState<Eq>().Profile = new XmlProfile { IsDefaultProfile = true };
         ControlNode.SendNotification(new Eq.ER(), true);
         Assert.Empty(ads.GetStore().a().Entries);
-        Frame();
+        PlayerLoop.Frame();
         ads.SendDigaData();
-        Frame();
+        PlayerLoop.Frame();
         Assert.True(Server.Exposure.ContainsKey(PlatformHelper.E()));
     }
 
@@ -106,7 +106,7 @@ public class DigaTests : Scene
 
         State.GetState<Eq>().A("Nick");
         ads.SendDigaData();
-        Frame();
+        PlayerLoop.Frame();
         Assert.Equal(new[] { 1f, 0f, 0.1f, 0f, 0f }, Server.Exposure["Nick"][1001]);
         Assert.Equal(2f, Server.Exposure["Nick"][7][4]);
         Assert.Contains("<Diga />", File.ReadAllText("Profiles/Nick.xml"));
@@ -120,7 +120,7 @@ public class DigaTests : Scene
         Assert.Equal(new float[5], a.Exposure);
         Assert.Null(ads.BuildDigaCommand());
 
-        Frame();
+        PlayerLoop.Frame();
         Assert.NotNull(ads.BuildDigaCommand());
         ads.ClearStoredData();
         Assert.Empty(ads.GetStore().a().Entries);

@@ -80,10 +80,10 @@ public class PluginTests : Scene
         licence.Initialize("com.example.game", Key, "salt");
         licence.gameObject.SendMessage("Callback", "init;1");
         Time.time += 29f;
-        Frame();
+        PlayerLoop.Frame();
         Assert.Empty(notifications);
         Time.time += 1f;
-        Frame();
+        PlayerLoop.Frame();
         Assert.Contains("license check timeout", Logged);
         Assert.Equal(new[] { false }, notifications);
     }
@@ -137,7 +137,7 @@ public class PluginTests : Scene
         web.CallPlugin("Open", "https://example.com/");
         Assert.Contains("Application.OpenURL: https://example.com/", Logged);
         Assert.Null(web.ReturnParams);
-        Frame();
+        PlayerLoop.Frame();
         Assert.Equal(new[] { "close" }, web.ReturnParams);
         Assert.True(web.IsFinished());
 

@@ -77,23 +77,6 @@ public abstract class Scene : IDisposable
     }
 
     /// <summary>
-    /// One frame of the player loop: the clock moves on and every enabled behaviour gets Update and
-    /// FrameUpdate.
-    /// </summary>
-    protected static void Frame()
-    {
-        Time.time += Time.deltaTime;
-        foreach (Behaviour behaviour in UnityEngine.Object.FindObjectsOfType(typeof(Behaviour)))
-        {
-            if (behaviour.enabled)
-            {
-                behaviour.SendMessage("Update");
-                behaviour.SendMessage("FrameUpdate");
-            }
-        }
-    }
-
-    /// <summary>
     /// The game's States, with the connection to the server stand-in and edition "e2", then the
     /// AdManager.
     /// </summary>

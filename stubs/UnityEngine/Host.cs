@@ -31,6 +31,29 @@ namespace UnityEngine
         public static float deltaTime;
     }
 
+    /// <summary>
+    /// The host's player loop.
+    /// </summary>
+    public static class PlayerLoop
+    {
+        /// <summary>
+        /// One frame: the clock moves on by deltaTime, and every enabled behaviour gets Update and
+        /// FrameUpdate.
+        /// </summary>
+        public static void Frame()
+        {
+            Time.time += Time.deltaTime;
+            foreach (Behaviour behaviour in Object.FindObjectsOfType(typeof(Behaviour)))
+            {
+                if (behaviour.enabled)
+                {
+                    behaviour.SendMessage("Update");
+                    behaviour.SendMessage("FrameUpdate");
+                }
+            }
+        }
+    }
+
     public static class Resources
     {
         /// <summary>
