@@ -44,7 +44,7 @@ public abstract class PluginManager : State
 		{
 			return GetMessage(action, args);
 		}
-		return DispatchCall(action, out response);
+		return DispatchCall(action, out response, args);
 	}
 
 	protected void Callback(string message)

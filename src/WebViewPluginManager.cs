@@ -17,6 +17,6 @@ public class WebViewPluginManager : PluginManager
 			return null;
 		}
 		PlatformHelper.LogInfo(LogCat.PLUGINS, "WebViewPluginManager.ForgeCall(" + action + ")");
-		return base.DispatchCall(action, out responseString);
+		return base.DispatchCall(action, out responseString, args);
 	}
 }
