@@ -34,10 +34,10 @@ namespace Ads
             // Clears textures that were set on shared materials by ApplyTextures.
             if (adMaterials != null)
             {
-                foreach (Material k in adMaterials)
+                foreach (Material material in adMaterials)
                 {
-                    if (k)
-                        k.mainTexture = null;
+                    if (material)
+                        material.mainTexture = null;
                 }
                 adMaterials = null;
             }
@@ -49,16 +49,16 @@ namespace Ads
             bannerProvider = new BannerProvider();
             digaStore = new DigaStore();
             adMaterials = new List<Material>();
-            Magic.Game.Common.Profile.XmlProfile k = State.GetState<E.Eq>().b();
+            XmlProfile profile = State.GetState<E.Eq>().b();
             // A missing or default profile gives the store PlatformHelper.E() and false instead of
             // the nickname. The ER event repeats this when the profile changes.
-            if (k == null || k.IsDefaultProfile)
+            if (profile == null || profile.IsDefaultProfile)
             {
                 digaStore.A(PlatformHelper.E(), false);
             }
             else
             {
-                digaStore.A(k.Player.Nickname, true);
+                digaStore.A(profile.Player.Nickname, true);
             }
             RegisterEnabledScriptList(Slots,
                                       delegate(AdSlotBase slot)
@@ -71,33 +71,32 @@ namespace Ads
                                       });
             // Builds indices from the slots already in Slots at this point. Slots that register
             // later get their index in RegisterSlot.
-            int l = InitGroupIndices();
-            groupVisibleAreas = new float[l];
-            dJ n = State.GetState<dJ>();
-            Fl o = new Fl(this);
-            digaSender = new FW(o, n.d(), 0);
+            groupVisibleAreas = new float[InitGroupIndices()];
+            dJ session = State.GetState<dJ>();
+            Fl listener = new Fl(this);
+            digaSender = new FW(listener, session.d(), 0);
             digaSender.A(false);
         }
 
-        public override void OnEvent(object k, ref bool l)
+        public override void OnEvent(object notification, ref bool handled)
         {
-            if (k is bq)
+            if (notification is bq)
                 RegisterScenes();
-            if (k is bq)
+            if (notification is bq)
                 SetAdTextures();
-            if (k is E.Eq.ER)
+            if (notification is E.Eq.ER)
             {
-                XmlProfile m = State.GetState<E.Eq>().b();
-                if (m == null || m.IsDefaultProfile)
+                XmlProfile profile = State.GetState<E.Eq>().b();
+                if (profile == null || profile.IsDefaultProfile)
                 {
                     digaStore.A(PlatformHelper.E(), false);
                 }
                 else
                 {
-                    digaStore.A(m.Player.Nickname, true);
+                    digaStore.A(profile.Player.Nickname, true);
                 }
             }
-            if (k is FT || k is Fs || k is Ft || k is FU)
+            if (notification is FT || notification is Fs || notification is Ft || notification is FU)
             {
                 if (digaSender != null)
                 {
@@ -108,15 +107,15 @@ namespace Ads
                     digaSender = null;
                 }
             }
-            base.OnEvent(k, ref l);
+            base.OnEvent(notification, ref handled);
         }
 
-        public override void HandleCommand(object k)
+        public override void HandleCommand(object command)
         {
-            ComponentBase l = (ComponentBase)k;
-            if (l is DigaCommand)
+            ComponentBase component = (ComponentBase)command;
+            if (component is DigaCommand)
             {
-                if (!l.E())
+                if (!component.E())
                 {
                     PlatformHelper.LogInfo(LogCat.DIGA, "command succeeded, clearing data", null);
                     this.ClearStoredData();
@@ -129,9 +128,9 @@ namespace Ads
         public void ClearLiveData()
         {
             PlatformHelper.LogInfo(LogCat.DIGA, "clearing live data", null);
-            foreach (AdSlotBase l in Slots)
+            foreach (AdSlotBase slot in Slots)
             {
-                l.A();
+                slot.A();
             }
         }
 
@@ -147,136 +146,135 @@ namespace Ads
             {
                 return null;
             }
-            DigaCommand k = digaStore.A(this);
+            DigaCommand command = digaStore.A(this);
             // When setting pS is on, the built data is discarded with the same call
             // ClearStoredData makes, and nothing is returned to send.
             if (PlatformHelper.IsEnabled(PlatformSettings.pS))
             {
-                PlatformHelper.LogInfo(LogCat.DIGA, "Returning " + ((k == null) ? "empty " : string.Empty) + "diga command - DEV MODE -> not sending DIGA data", null);
+                PlatformHelper.LogInfo(LogCat.DIGA, "Returning " + ((command == null) ? "empty " : string.Empty) + "diga command - DEV MODE -> not sending DIGA data", null);
                 digaStore.A();
                 return null;
             }
-            PlatformHelper.LogInfo(LogCat.DIGA, (k == null) ? "Returning empty diga command" : "Returning diga command", null);
-            return k;
+            PlatformHelper.LogInfo(LogCat.DIGA, (command == null) ? "Returning empty diga command" : "Returning diga command", null);
+            return command;
         }
 
         public DigaStore GetStore() { return digaStore; }
 
-        public static bool LoadSceneAds(string k)
+        public static bool LoadSceneAds(string sceneName)
         {
-            XmlAdScene l = LoadAdScene(k);
-            if (l == null)
+            XmlAdScene scene = LoadAdScene(sceneName);
+            if (scene == null)
                 return false;
 
             // FindObjectsOfType only returns active loaded objects, so slots on inactive objects
             // are not matched.
-            GameObject[] m = FindObjectsOfType(typeof (GameObject)) as GameObject[];
-            if (m == null)
+            GameObject[] objects = FindObjectsOfType(typeof (GameObject)) as GameObject[];
+            if (objects == null)
                 return false;
 
-            List<GameObject> n = new List<GameObject>(m.Length);
-            foreach (GameObject o in m)
+            List<GameObject> sceneObjects = new List<GameObject>(objects.Length);
+            foreach (GameObject gameObject in objects)
             {
-                AdSlotBase[] r = o.GetComponents<AdSlotBase>();
-                if (r == null)
+                AdSlotBase[] slots = gameObject.GetComponents<AdSlotBase>();
+                if (slots == null)
                     continue;
 
-                foreach (AdSlotBase s in r)
+                foreach (AdSlotBase slot in slots)
                 {
-                    if (!string.IsNullOrEmpty(s.SceneName) && s.SceneName.Equals(k))
-                        n.Add(o);
+                    if (!string.IsNullOrEmpty(slot.SceneName) && slot.SceneName.Equals(sceneName))
+                        sceneObjects.Add(gameObject);
                 }
             }
 
-            Dictionary<string, GameObject> v = new Dictionary<string, GameObject>(n.Count);
-            foreach (GameObject w in n)
+            Dictionary<string, GameObject> objectsByPath = new Dictionary<string, GameObject>(sceneObjects.Count);
+            foreach (GameObject sceneObject in sceneObjects)
             {
                 // The key puts the scene name between the parent path and the object's own name.
                 // Example: "Banner" under "Stadium/Board" in scene "Arena" gives
                 // "Stadium|Board|Arena|Banner". XmlAdSlot.ObjectName must use this form.
-                string x = k + "|" + w.name;
-                Transform y;
-                for (y = w.transform.parent; y != null; y = y.parent)
+                string path = sceneName + "|" + sceneObject.name;
+                Transform parent;
+                for (parent = sceneObject.transform.parent; parent != null; parent = parent.parent)
                 {
-                    x = y.name + "|" + x;
+                    path = parent.name + "|" + path;
                 }
-                if (!v.ContainsKey(x))
+                if (!objectsByPath.ContainsKey(path))
                 {
-                    v.Add(x, w); continue;
+                    objectsByPath.Add(path, sceneObject); continue;
                 }
                 // The same object appears once per matching component, so a repeat key is only an
                 // error when it belongs to a different object. The first object keeps the key.
-                if (v[x] != w)
+                if (objectsByPath[path] != sceneObject)
                 {
                     PlatformHelper.LogError("Unexpected error. Please investigate.", null);
                 }
             }
-            foreach (XmlAdGroup z in l.Groups)
+            foreach (XmlAdGroup xmlGroup in scene.Groups)
             {
                 // A fresh AdGroup is made per XML group on every load and shared by all slots of
                 // that group.
-                AdGroup ac = ScriptableObject.CreateInstance(typeof (AdGroup)) as AdGroup;
-                if (!ac)
+                AdGroup group = ScriptableObject.CreateInstance(typeof (AdGroup)) as AdGroup;
+                if (!group)
                 {
                     PlatformHelper.LogError(LogCat.DIGA, "Could not instantiate AdGroup.", null);
                     return false;
                 }
-                ac.AdrectUv0.x = z.AdrectU0;
-                ac.AdrectUv0.y = z.AdrectV0;
-                ac.AdrectUv1.x = z.AdrectU1;
-                ac.AdrectUv1.y = z.AdrectV1;
-                ac.Editions = z.Editions;
-                ac.Textures = z.Textures;
-                ac.Id = z.Id;
-                ac.Name = z.Name;
-                ac.name = z.Name;
-                ac.Removeable = z.Removeable;
-                foreach (XmlAdSlot ad in z.Slots)
+                group.AdrectUv0.x = xmlGroup.AdrectU0;
+                group.AdrectUv0.y = xmlGroup.AdrectV0;
+                group.AdrectUv1.x = xmlGroup.AdrectU1;
+                group.AdrectUv1.y = xmlGroup.AdrectV1;
+                group.Editions = xmlGroup.Editions;
+                group.Textures = xmlGroup.Textures;
+                group.Id = xmlGroup.Id;
+                group.Name = xmlGroup.Name;
+                group.name = xmlGroup.Name;
+                group.Removeable = xmlGroup.Removeable;
+                foreach (XmlAdSlot xmlSlot in xmlGroup.Slots)
                 {
-                    GameObject af;
-                    if (!v.TryGetValue(ad.ObjectName, out af) || af == null)
+                    GameObject slotObject;
+                    if (!objectsByPath.TryGetValue(xmlSlot.ObjectName, out slotObject) || slotObject == null)
                     {
-                        PlatformHelper.LogWarning(LogCat.DIGA, "GameObject at '" + ad.ObjectName + "' not found.", null);
+                        PlatformHelper.LogWarning(LogCat.DIGA, "GameObject at '" + xmlSlot.ObjectName + "' not found.", null);
                         continue;
                     }
-                    AdSlotBase[] ag = af.GetComponents<AdSlotBase>();
-                    if (ag == null)
+                    AdSlotBase[] slotComponents = slotObject.GetComponents<AdSlotBase>();
+                    if (slotComponents == null)
                     {
-                        PlatformHelper.LogWarning(LogCat.DIGA, "No AdSlots found on '" + af.name + "'.", af);
+                        PlatformHelper.LogWarning(LogCat.DIGA, "No AdSlots found on '" + slotObject.name + "'.", slotObject);
                         continue;
                     }
-                    foreach (AdSlotBase ah in ag)
+                    foreach (AdSlotBase component in slotComponents)
                     {
                         // Only unassigned (Id -1), disabled components take an XML slot, and the
                         // break gives each XML slot to at most one component.
-                        if (ah.Id == -1 && !ah.enabled)
+                        if (component.Id == -1 && !component.enabled)
                         {
-                            ah.Id = ad.Id;
-                            ah.DebugDrawAdRects = ad.DebugDrawAdRects;
-                            ah.AdGroup = ac;
-                            AdSlot ak = ah as AdSlot;
-                            if (ak != null)
+                            component.Id = xmlSlot.Id;
+                            component.DebugDrawAdRects = xmlSlot.DebugDrawAdRects;
+                            component.AdGroup = group;
+                            AdSlot adSlot = component as AdSlot;
+                            if (adSlot != null)
                             {
                                 // AdRects is a flat float list read in threes as Vector3. The
                                 // count must be a multiple of 12, meaning whole groups of four
                                 // vectors. Example: 24 floats give 8 vectors.
-                                if (ad.AdRects.Count % 12 != 0)
+                                if (xmlSlot.AdRects.Count % 12 != 0)
                                 {
-                                    PlatformHelper.LogWarning(LogCat.DIGA, "XmlAdSlot '" + ad.ObjectName + "' has an invalid AdRect Count of " + ad.AdRects.Count + " (should be a multiple of 12)", null);
+                                    PlatformHelper.LogWarning(LogCat.DIGA, "XmlAdSlot '" + xmlSlot.ObjectName + "' has an invalid AdRect Count of " + xmlSlot.AdRects.Count + " (should be a multiple of 12)", null);
                                     // The component keeps the Id and group just set but stays
                                     // disabled, and the next component on the object is tried.
                                     continue;
                                 }
-                                ak.AdRects = new List<Vector3>(ad.AdRects.Count / 3);
-                                for (int al = 0; al < ad.AdRects.Count; al += 3)
+                                adSlot.AdRects = new List<Vector3>(xmlSlot.AdRects.Count / 3);
+                                for (int i = 0; i < xmlSlot.AdRects.Count; i += 3)
                                 {
-                                    Vector3 am = new Vector3(ad.AdRects[al], ad.AdRects[al + 1], ad.AdRects[al + 2]);
-                                    ak.AdRects.Add(am);
+                                    adSlot.AdRects.Add(new Vector3(xmlSlot.AdRects[i], xmlSlot.AdRects[i + 1], xmlSlot.AdRects[i + 2]));
                                 }
                             }
                             // Enabling comes last, so Id, AdGroup and AdRects are set before the
                             // slot is enabled.
-                            ah.enabled = true;
+                            component.enabled = true;
                             break;
                         }
                     }
@@ -290,25 +288,25 @@ namespace Ads
             if (!bannerProvider.A())
                 return true;
 
-            List<string> k = new List<string>();
-            GameObject[] l = FindObjectsOfType(typeof (GameObject)) as GameObject[];
-            if (l == null)
+            List<string> loadedScenes = new List<string>();
+            GameObject[] objects = FindObjectsOfType(typeof (GameObject)) as GameObject[];
+            if (objects == null)
                 return false;
 
-            foreach (GameObject m in l)
+            foreach (GameObject gameObject in objects)
             {
-                AdSlotBase[] p = m.GetComponents<AdSlotBase>();
-                if (p == null)
+                AdSlotBase[] slots = gameObject.GetComponents<AdSlotBase>();
+                if (slots == null)
                     continue;
 
-                foreach (AdSlotBase q in p)
+                foreach (AdSlotBase slot in slots)
                 {
-                    string t = q.SceneName;
+                    string sceneName = slot.SceneName;
                     // Each scene name is loaded once per call, however many slots carry it.
-                    if (!string.IsNullOrEmpty(t) && !k.Contains(t))
+                    if (!string.IsNullOrEmpty(sceneName) && !loadedScenes.Contains(sceneName))
                     {
-                        LoadSceneAds(t);
-                        k.Add(t);
+                        LoadSceneAds(sceneName);
+                        loadedScenes.Add(sceneName);
                     }
                 }
             }
@@ -326,7 +324,7 @@ namespace Ads
             this.SaveToProfile(false);
         }
 
-        public void SaveToProfile(bool k = false)
+        public void SaveToProfile(bool storeOnly = false)
         {
             if (!IsActive())
             {
@@ -335,31 +333,30 @@ namespace Ads
             PlatformHelper.LogInfo(LogCat.DIGA, "saving stored data to profile", null);
             digaStore.b();
             // Passing true saves to the store but skips the ee step.
-            if (!k)
+            if (!storeOnly)
             {
-                ee l = State.GetState<ee>();
-                l.d();
+                State.GetState<ee>().d();
             }
         }
 
         public void SendDigaData()
         {
             PlatformHelper.LogInfo(LogCat.DIGA, "AdManager.SendDigaData()", null);
-            DigaCommand k = BuildDigaCommand();
-            if (k == null)
+            DigaCommand command = BuildDigaCommand();
+            if (command == null)
             {
                 return;
             }
             // Rebuilds the sender if an earlier event handed it off.
             if (digaSender == null)
             {
-                dJ m = State.GetState<dJ>();
-                Fl o = new Fl(this);
-                digaSender = new FW(o, m.d(), 0);
+                dJ session = State.GetState<dJ>();
+                Fl listener = new Fl(this);
+                digaSender = new FW(listener, session.d(), 0);
             }
             digaSender.a();
             digaSender.A(false);
-            digaSender.A(k);
+            digaSender.A(command);
         }
 
         public bool SetAdTextures()
@@ -367,73 +364,73 @@ namespace Ads
             if (!bannerProvider.A())
                 return true;
 
-            dJ k = State.GetState<dJ>();
-            if (k == null)
+            dJ session = State.GetState<dJ>();
+            if (session == null)
             {
                 PlatformHelper.LogError("AdManager.SetAdTextures failed, args == null", null);
                 return false;
             }
-            ApplyTextures(k.Vy.Id, Slots, bannerProvider, adMaterials);
+            ApplyTextures(session.Vy.Id, Slots, bannerProvider, adMaterials);
             return true;
         }
 
-        public static void ApplyTextures(string k, IEnumerable<AdSlotBase> l, BannerProvider m, List<Material> n = null)
+        public static void ApplyTextures(string edition, IEnumerable<AdSlotBase> slots, BannerProvider provider, List<Material> materials = null)
         {
-            if (l == null)
+            if (slots == null)
                 return;
 
-            foreach (AdSlotBase o in l)
+            foreach (AdSlotBase slot in slots)
             {
-                GameObject q = o.gameObject;
-                if (!q || !q.renderer || !q.renderer.sharedMaterial || !o.AdGroup)
+                GameObject slotObject = slot.gameObject;
+                if (!slotObject || !slotObject.renderer || !slotObject.renderer.sharedMaterial || !slot.AdGroup)
                 {
                     continue;
                 }
-                List<string> r = o.AdGroup.Editions;
-                if (r == null)
+                List<string> editions = slot.AdGroup.Editions;
+                if (editions == null)
                 {
                     continue;
                 }
                 // Editions and Textures are parallel lists. Example: Editions ["x","y"] with
                 // Textures ["a","b"] and edition "y" selects "b". An unknown edition leaves the
                 // current texture untouched.
-                int s = -1;
-                for (int t = 0; t < r.Count; t++)
+                int index = -1;
+                for (int i = 0; i < editions.Count; i++)
                 {
-                    if (r[t] == k)
+                    if (editions[i] == edition)
                     {
-                        s = t;
+                        index = i;
                         break;
                     }
                 }
-                if (s >= 0 && s < o.AdGroup.Textures.Count)
+                if (index >= 0 && index < slot.AdGroup.Textures.Count)
                 {
-                    Texture u;
+                    Texture texture;
                     if (!cp.A())
-                        u = cp.A("Assets/" + o.AdGroup.Textures[s]) as Texture;
+                        texture = cp.A("Assets/" + slot.AdGroup.Textures[index]) as Texture;
                     else
-                        u = bR.A(o, o.AdGroup.Textures[s]) as Texture;
+                        texture = bR.A(slot, slot.AdGroup.Textures[index]) as Texture;
 
-                    if (u != null)
+                    if (texture != null)
                     {
                         // This writes to the shared material, so every renderer using it changes.
                         // The material is recorded so OnDisable2 can clear it again.
-                        q.renderer.sharedMaterial.mainTexture = u;
-                        if (n != null && !n.Contains(q.renderer.sharedMaterial))
-                            n.Add(q.renderer.sharedMaterial);
+                        slotObject.renderer.sharedMaterial.mainTexture = texture;
+                        if (materials != null && !materials.Contains(slotObject.renderer.sharedMaterial))
+                            materials.Add(slotObject.renderer.sharedMaterial);
                     }
-                    else if (string.IsNullOrEmpty(o.AdGroup.Textures[s]))
+                    else if (string.IsNullOrEmpty(slot.AdGroup.Textures[index]))
                     {
-                        PlatformHelper.LogError(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): No Texture was assigned for '{2}'", o.AdGroup.name, o.AdGroup.Id, k), null);
+                        PlatformHelper.LogError(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): No Texture was assigned for '{2}'", slot.AdGroup.name, slot.AdGroup.Id, edition), null);
                     }
                     else
                     {
-                        PlatformHelper.LogError(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): Could not load '{2}'", o.AdGroup.name, o.AdGroup.Id, o.AdGroup.Textures[s]), null);
+                        PlatformHelper.LogError(LogCat.DIGA, string.Format("error, Ad Group '{0}' (Id: {1}): Could not load '{2}'", slot.AdGroup.name, slot.AdGroup.Id, slot.AdGroup.Textures[index]), null);
                     }
                 }
                 // BannerId is refreshed even when no texture was applied.
-                if (m != null)
-                    o.AdGroup.BannerId = m.A(o.AdGroup.Id, o.AdGroup.Removeable);
+                if (provider != null)
+                    slot.AdGroup.BannerId = provider.A(slot.AdGroup.Id, slot.AdGroup.Removeable);
             }
         }
 
@@ -482,41 +479,41 @@ namespace Ads
 
         public void Update()
         {
-            float k = 0f;
-            foreach (AdSlotBase l in Slots)
+            float totalArea = 0f;
+            foreach (AdSlotBase slot in Slots)
             {
-                k += l.VisibleArea;
+                totalArea += slot.VisibleArea;
             }
             // With nothing visible, the per-banner sums are not rebuilt and no slot gets a bucket
             // this frame. The A calls are skipped, but b still runs for every slot below.
-            if (k > 0f)
+            if (totalArea > 0f)
             {
                 // Sums are zeroed and rebuilt every frame, so a reallocated array in RegisterSlot
                 // loses nothing.
-                for (int n = 0; n < groupVisibleAreas.Length; n++)
+                for (int i = 0; i < groupVisibleAreas.Length; i++)
                 {
-                    groupVisibleAreas[n] = 0f;
+                    groupVisibleAreas[i] = 0f;
                 }
-                foreach (AdSlotBase o in Slots.Where(delegate (AdSlotBase x)
+                foreach (AdSlotBase slot in Slots.Where(delegate (AdSlotBase x)
                                                   {
                                                       return x.AdGroup.BannerId != 0 && x.VisibleArea > 0f;
                                                   }))
                 {
-                    int q;
-                    if (!bannerGroupIndices.TryGetValue(o.AdGroup.BannerId, out q))
+                    int index;
+                    if (!bannerGroupIndices.TryGetValue(slot.AdGroup.BannerId, out index))
                     {
-                        PlatformHelper.LogInfo(LogCat.DIGA, "groupindex " + o.AdGroup.BannerId + " not found for banner", null);
+                        PlatformHelper.LogInfo(LogCat.DIGA, "groupindex " + slot.AdGroup.BannerId + " not found for banner", null);
                         continue;
                     }
-                    groupVisibleAreas[q] += o.VisibleArea;
+                    groupVisibleAreas[index] += slot.VisibleArea;
                 }
-                foreach (AdSlotBase r in Slots.Where(delegate (AdSlotBase x)
+                foreach (AdSlotBase slot in Slots.Where(delegate (AdSlotBase x)
                                                   {
                                                       return x.AdGroup.BannerId != 0 && x.VisibleArea > 0f;
                                                   }))
                 {
-                    int t;
-                    if (!bannerGroupIndices.TryGetValue(r.AdGroup.BannerId, out t))
+                    int index;
+                    if (!bannerGroupIndices.TryGetValue(slot.AdGroup.BannerId, out index))
                     {
                         continue;
                     }
@@ -524,17 +521,17 @@ namespace Ads
                     // area. Example: the banner's slots show 0.3 of a total 1.2, so 0.25 × 5 =
                     // 1.25 and the bucket is 1. A banner holding the whole area gives exactly 5,
                     // which is clamped to 4.
-                    float u = groupVisibleAreas[t] / k * 5f;
-                    if (u >= 5f)
+                    float bucket = groupVisibleAreas[index] / totalArea * 5f;
+                    if (bucket >= 5f)
                     {
-                        u = 4f;
+                        bucket = 4f;
                     }
-                    r.A((int) u);
+                    slot.A((int) bucket);
                 }
             }
-            foreach (AdSlotBase v in Slots)
+            foreach (AdSlotBase slot in Slots)
             {
-                v.b();
+                slot.b();
             }
         }
 
@@ -721,72 +718,71 @@ namespace Ads
             }
         }
 
-        private static XmlAdScene LoadAdScene(string k)
+        private static XmlAdScene LoadAdScene(string sceneName)
         {
-            string l = "Ads/Tracks/" + k;
+            string path = "Ads/Tracks/" + sceneName;
             // Built players, or when PlatformHelper.e() holds, try the protobuf asset first. A
             // missing asset, a null result or an exception falls through to the XML paths below.
             if (!Application.isEditor || PlatformHelper.e())
             {
-                string n = l + ".protobuf.bytes";
-                TextAsset m = LoadTextAsset(n);
-                if (m == null)
+                string assetName = path + ".protobuf.bytes";
+                TextAsset asset = LoadTextAsset(assetName);
+                if (asset == null)
                 {
-                    PlatformHelper.LogWarning("could not load '" + n + "', loading xml instead", null);
+                    PlatformHelper.LogWarning("could not load '" + assetName + "', loading xml instead", null);
                 }
                 else
                 {
                     // The stream is closed on both the success path and the fall-through path.
-                    MemoryStream o = new MemoryStream(m.bytes);
+                    MemoryStream stream = new MemoryStream(asset.bytes);
                     try
                     {
-                        XmlAdScene p = Serializer.Deserialize<XmlAdScene>(o);
-                        if (p != null)
+                        XmlAdScene scene = Serializer.Deserialize<XmlAdScene>(stream);
+                        if (scene != null)
                         {
-                            XmlAdScene x = p;
-                            o.Close();
-                            return x;
+                            stream.Close();
+                            return scene;
                         }
                     }
-                    catch (Exception q)
+                    catch (Exception exception)
                     {
-                        PlatformHelper.LogError("deserialization of '" + n + "' failed, exception " + q + " " + q.InnerException, null);
+                        PlatformHelper.LogError("deserialization of '" + assetName + "' failed, exception " + exception + " " + exception.InnerException, null);
                     }
-                    o.Close();
+                    stream.Close();
                 }
             }
             if (Application.isEditor)
             {
                 // In the editor the XML is read straight from the file under Assets rather than
                 // through an asset loader.
-                string r = "Assets/" + l + ".xml";
-                byte[] s = PlatformHelper.A(new FileInfo(r));
-                string t = Encoding.UTF8.GetString(s);
-                if (t == null)
+                string filePath = "Assets/" + path + ".xml";
+                byte[] bytes = PlatformHelper.A(new FileInfo(filePath));
+                string text = Encoding.UTF8.GetString(bytes);
+                if (text == null)
                 {
-                    PlatformHelper.LogError("could not load '" + r + "'", null);
+                    PlatformHelper.LogError("could not load '" + filePath + "'", null);
                     return null;
                 }
-                return XmlTools.LoadXmlFromString(t, null, true, null) as XmlAdScene;
+                return XmlTools.LoadXmlFromString(text, null, true, null) as XmlAdScene;
             }
-            TextAsset u;
+            TextAsset textAsset;
             if (cp.A())
-                u = bR.A(null, "Ads/Tracks/" + k + ".xml") as TextAsset;
+                textAsset = bR.A(null, "Ads/Tracks/" + sceneName + ".xml") as TextAsset;
             else
-                u = cp.A("Assets/Ads/Tracks/" + k + ".xml") as TextAsset;
+                textAsset = cp.A("Assets/Ads/Tracks/" + sceneName + ".xml") as TextAsset;
 
-            if (u == null)
+            if (textAsset == null)
                 return null;
 
-            return XmlTools.LoadXmlFromString(u.text, null, true, null) as XmlAdScene;
+            return XmlTools.LoadXmlFromString(textAsset.text, null, true, null) as XmlAdScene;
         }
 
-        private static TextAsset LoadTextAsset(string k)
+        private static TextAsset LoadTextAsset(string assetName)
         {
             if (cp.A())
-                return bR.A(null, k) as TextAsset;
+                return bR.A(null, assetName) as TextAsset;
 
-            return cp.A("Assets/" + k) as TextAsset;
+            return cp.A("Assets/" + assetName) as TextAsset;
         }
 
         private bool UnregisterSlot(AdSlotBase k)
