@@ -35,9 +35,9 @@ namespace Ads
         /// <summary>
         /// This frame's share bucket.
         /// </summary>
-        public void A(int k)
+        public void A(int shareBucket)
         {
-            bucket = k;
+            bucket = shareBucket;
         }
 
         /// <summary>
@@ -85,9 +85,9 @@ namespace Ads
         protected override float GetArea()
         {
             float area = 0f;
-            for (int k = 0; k + 3 < AdRects.Count; k += 4)
+            for (int i = 0; i + 3 < AdRects.Count; i += 4)
             {
-                Vector3 p = AdRects[k], q = AdRects[k + 1], r = AdRects[k + 2], s = AdRects[k + 3];
+                Vector3 p = AdRects[i], q = AdRects[i + 1], r = AdRects[i + 2], s = AdRects[i + 3];
                 float ax = r.x - p.x, ay = r.y - p.y, az = r.z - p.z;
                 float bx = s.x - q.x, by = s.y - q.y, bz = s.z - q.z;
                 float cx = ay * bz - az * by, cy = az * bx - ax * bz, cz = ax * by - ay * bx;

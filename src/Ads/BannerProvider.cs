@@ -17,10 +17,10 @@ namespace Ads
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    string[] k = line.Split(' ');
-                    int l;
-                    if (!line.StartsWith("#") && k.Length == 2 && int.TryParse(k[1], out l))
-                        banners[k[0]] = l;
+                    string[] parts = line.Split(' ');
+                    int bannerId;
+                    if (!line.StartsWith("#") && parts.Length == 2 && int.TryParse(parts[1], out bannerId))
+                        banners[parts[0]] = bannerId;
                 }
             }
         }
@@ -37,11 +37,11 @@ namespace Ads
         /// The banner for the ad group, 0 when none. A group that can't be removed falls back to
         /// banner "*".
         /// </summary>
-        public int A(int k, bool l)
+        public int A(int groupId, bool removeable)
         {
-            int m;
-            if (banners.TryGetValue(k.ToString(), out m) || (!l && banners.TryGetValue("*", out m)))
-                return m;
+            int bannerId;
+            if (banners.TryGetValue(groupId.ToString(), out bannerId) || (!removeable && banners.TryGetValue("*", out bannerId)))
+                return bannerId;
             return 0;
         }
     }

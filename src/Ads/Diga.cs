@@ -20,9 +20,9 @@ namespace Ads
         [XmlArray, XmlArrayItem("S")]
         public float[] Seconds = new float[5];
 
-        internal static List<XmlDigaEntry> Copy(IEnumerable<XmlDigaEntry> k)
+        internal static List<XmlDigaEntry> Copy(IEnumerable<XmlDigaEntry> entries)
         {
-            return k.Select(l => new XmlDigaEntry { BannerId = l.BannerId, Seconds = (float[])l.Seconds.Clone() }).ToList();
+            return entries.Select(entry => new XmlDigaEntry { BannerId = entry.BannerId, Seconds = (float[])entry.Seconds.Clone() }).ToList();
         }
     }
 
@@ -37,21 +37,21 @@ namespace Ads
         /// Takes the slot's live data into the stored data, under the slot's banner, and clears it on
         /// the slot.
         /// </summary>
-        public void A(AdSlotBase k)
+        public void A(AdSlotBase slot)
         {
-            if (k.Exposure.All(l => l == 0f))
+            if (slot.Exposure.All(seconds => seconds == 0f))
                 return;
-            XmlDigaEntry m = Entries.FirstOrDefault(l => l.BannerId == k.AdGroup.BannerId);
-            if (m == null)
+            XmlDigaEntry entry = Entries.FirstOrDefault(e => e.BannerId == slot.AdGroup.BannerId);
+            if (entry == null)
             {
-                m = new XmlDigaEntry { BannerId = k.AdGroup.BannerId };
-                Entries.Add(m);
+                entry = new XmlDigaEntry { BannerId = slot.AdGroup.BannerId };
+                Entries.Add(entry);
             }
-            for (int n = 0; n < m.Seconds.Length; n++)
+            for (int i = 0; i < entry.Seconds.Length; i++)
             {
-                m.Seconds[n] += k.Exposure[n];
+                entry.Seconds[i] += slot.Exposure[i];
             }
-            k.A();
+            slot.A();
         }
     }
 
@@ -70,17 +70,17 @@ namespace Ads
         /// Switches to the player's data; the first switch to a profile's player reads the data the
         /// profile holds.
         /// </summary>
-        public void A(string k, bool l)
+        public void A(string id, bool isProfile)
         {
-            player = k;
-            fromProfile = l;
-            if (players.TryGetValue(k, out data))
+            player = id;
+            fromProfile = isProfile;
+            if (players.TryGetValue(id, out data))
                 return;
             data = new DigaData();
-            XmlProfile m = State.GetState<Eq>().b();
-            if (l && m != null)
-                data.Entries = XmlDigaEntry.Copy(m.Diga);
-            players.Add(k, data);
+            XmlProfile profile = State.GetState<Eq>().b();
+            if (isProfile && profile != null)
+                data.Entries = XmlDigaEntry.Copy(profile.Diga);
+            players.Add(id, data);
         }
 
         public void A()
@@ -92,15 +92,15 @@ namespace Ads
         /// Takes every slot's live data into the stored data and builds the command that sends it,
         /// or null when there is none.
         /// </summary>
-        public DigaCommand A(AdManager k)
+        public DigaCommand A(AdManager manager)
         {
-            foreach (AdSlotBase l in k.Slots)
+            foreach (AdSlotBase slot in manager.Slots)
             {
-                data.A(l);
+                data.A(slot);
             }
             if (data.Entries.Count == 0)
                 return null;
-            return new DigaCommand(k, player, XmlDigaEntry.Copy(data.Entries));
+            return new DigaCommand(manager, player, XmlDigaEntry.Copy(data.Entries));
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace Ads
         /// </summary>
         public void b()
         {
-            XmlProfile k = State.GetState<Eq>().b();
-            if (fromProfile && k != null)
-                k.Diga = XmlDigaEntry.Copy(data.Entries);
+            XmlProfile profile = State.GetState<Eq>().b();
+            if (fromProfile && profile != null)
+                profile.Diga = XmlDigaEntry.Copy(data.Entries);
         }
 
         public DigaData a()
@@ -124,10 +124,10 @@ namespace Ads
         public readonly string Player;
         public readonly List<XmlDigaEntry> Entries;
 
-        public DigaCommand(State k, string l, List<XmlDigaEntry> m) : base(k, "DigaCommand")
+        public DigaCommand(State state, string player, List<XmlDigaEntry> entries) : base(state, "DigaCommand")
         {
-            Player = l;
-            Entries = m;
+            Player = player;
+            Entries = entries;
         }
 
         /// <summary>
@@ -135,17 +135,17 @@ namespace Ads
         /// </summary>
         public string GetReport()
         {
-            StringBuilder k = new StringBuilder(Player).Append('\n');
-            foreach (XmlDigaEntry l in Entries)
+            StringBuilder report = new StringBuilder(Player).Append('\n');
+            foreach (XmlDigaEntry entry in Entries)
             {
-                k.Append(l.BannerId);
-                foreach (float m in l.Seconds)
+                report.Append(entry.BannerId);
+                foreach (float seconds in entry.Seconds)
                 {
-                    k.Append(';').Append(m.ToString("R", CultureInfo.InvariantCulture));
+                    report.Append(';').Append(seconds.ToString("R", CultureInfo.InvariantCulture));
                 }
-                k.Append('\n');
+                report.Append('\n');
             }
-            return k.ToString();
+            return report.ToString();
         }
     }
 }

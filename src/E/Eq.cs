@@ -18,18 +18,18 @@ namespace E
         /// Makes the player's saved profile the current one, or a new profile with that nickname
         /// when none is saved.
         /// </summary>
-        public void A(string k)
+        public void A(string nickname)
         {
-            Profile = XmlTools.LoadXml<XmlProfile>(a(k), false) ?? new XmlProfile { Player = new XmlPlayer { Nickname = k } };
+            Profile = XmlTools.LoadXml<XmlProfile>(a(nickname), false) ?? new XmlProfile { Player = new XmlPlayer { Nickname = nickname } };
             ControlNode.SendNotification(new ER(), true);
         }
 
         /// <summary>
         /// Where a player's profile is saved.
         /// </summary>
-        public static string a(string k)
+        public static string a(string nickname)
         {
-            return "Profiles/" + k + ".xml";
+            return "Profiles/" + nickname + ".xml";
         }
 
         public class ER

@@ -13,14 +13,14 @@ namespace Magic
     {
         private readonly AdManager manager;
 
-        public Fl(AdManager k)
+        public Fl(AdManager manager)
         {
-            manager = k;
+            this.manager = manager;
         }
 
-        public void A(DigaCommand k)
+        public void A(DigaCommand command)
         {
-            manager.HandleCommand(k);
+            manager.HandleCommand(command);
         }
     }
 
@@ -35,29 +35,29 @@ namespace Magic
         private bool wait = true;
         private readonly List<DigaCommand> sending = new List<DigaCommand>();
 
-        public FW(Fl k, Connection l, int m)
+        public FW(Fl listener, Connection connection, int retries)
         {
-            listener = k;
-            connection = l;
+            this.listener = listener;
+            this.connection = connection;
         }
 
         /// <summary>
         /// Whether a send waits for its answer.
         /// </summary>
-        public void A(bool k)
+        public void A(bool wait)
         {
-            wait = k;
+            this.wait = wait;
         }
 
-        public void A(DigaCommand k)
+        public void A(DigaCommand command)
         {
-            sending.Add(k);
-            connection.Send(k.GetReport(), delegate(bool l)
+            sending.Add(command);
+            connection.Send(command.GetReport(), delegate(bool taken)
             {
-                PlatformHelper.LogInfo(LogCat.DIGA, "server " + (l ? "took" : "refused") + " the DIGA data of " + k.Player);
-                sending.Remove(k);
-                k.failed = !l;
-                listener.A(k);
+                PlatformHelper.LogInfo(LogCat.DIGA, "server " + (taken ? "took" : "refused") + " the DIGA data of " + command.Player);
+                sending.Remove(command);
+                command.failed = !taken;
+                listener.A(command);
             });
             if (wait)
                 a();
@@ -91,15 +91,15 @@ namespace Magic
     {
         private readonly List<Func<bool>> pending = new List<Func<bool>>();
 
-        public void A(Func<bool> k)
+        public void A(Func<bool> completion)
         {
-            pending.Add(k);
+            pending.Add(completion);
         }
 
         public override void FrameUpdate()
         {
             base.FrameUpdate();
-            pending.RemoveAll(k => k());
+            pending.RemoveAll(completion => completion());
         }
     }
 }

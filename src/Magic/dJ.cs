@@ -38,12 +38,12 @@ namespace Magic
     {
         public void d()
         {
-            XmlProfile k = State.GetState<Eq>().b();
-            if (k == null)
+            XmlProfile profile = State.GetState<Eq>().b();
+            if (profile == null)
                 return;
-            string l = Eq.a(k.Player.Nickname);
-            XmlTools.SaveXml(l, k);
-            PlatformHelper.LogInfo("profile saved to " + l);
+            string path = Eq.a(profile.Player.Nickname);
+            XmlTools.SaveXml(path, profile);
+            PlatformHelper.LogInfo("profile saved to " + path);
         }
     }
 }
