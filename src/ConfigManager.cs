@@ -165,14 +165,13 @@ public class ConfigManager
                 }
                 else
                 {
-                    string[] strArray2 = strArray;
-                    for (int j = 0; j < strArray2.Length; j++)
+                    for (int j = 0; j < strArray.Length; j++)
                     {
                         // The cast on null selects which overload of A is called.
-                        TextAsset asset = b.bR.A((c.cj)null, strArray2[j]) as TextAsset;
+                        TextAsset asset = b.bR.A((c.cj)null, strArray[j]) as TextAsset;
                         if (asset == null)
                         {
-                            CU.a("Failed to load " + strArray2[j], null);
+                            CU.a("Failed to load " + strArray[j], null);
                             continue;
                         }
                         XmlSection item = XmlTools.LoadXmlFromString(asset.text, null, true, null) as XmlSection;
@@ -185,22 +184,22 @@ public class ConfigManager
             }
             if (config.ContentFile != null)
             {
-                XmlAssetBundleContent mLoadedScenes = XmlTools.LoadXml<XmlAssetBundleContent>(config.ContentFile, true);
-                if (mLoadedScenes != null)
+                XmlAssetBundleContent content = XmlTools.LoadXml<XmlAssetBundleContent>(config.ContentFile, true);
+                if (content != null)
                 {
-                    foreach (string str2 in mLoadedScenes.Names)
+                    foreach (string file in content.Names)
                     {
                         // Resources.Load takes a path relative to a Resources folder and without
                         // an extension. For example, "Assets/Resources/Cfg/Foo.xml" becomes
                         // "Cfg/Foo".
-                        string str3 = "Assets/Resources/";
-                        if (!str2.StartsWith(str3))
+                        string resourcesFolder = "Assets/Resources/";
+                        if (!file.StartsWith(resourcesFolder))
                         {
-                            CU.b("invalid path " + str2, null);
+                            CU.b("invalid path " + file, null);
                         }
                         else
                         {
-                            string name = str2.Substring(str3.Length);
+                            string name = file.Substring(resourcesFolder.Length);
                             int index = name.LastIndexOf('.');
                             // A dot at position zero is kept, so a name like ".cfg" is not
                             // emptied.
@@ -214,10 +213,10 @@ public class ConfigManager
                                 CU.a("Failed to load " + name, null);
                                 continue;
                             }
-                            XmlSection section2 = XmlTools.LoadXmlFromString(loadedAsset.text, null, true, null) as XmlSection;
-                            if (section2 != null)
+                            XmlSection section = XmlTools.LoadXmlFromString(loadedAsset.text, null, true, null) as XmlSection;
+                            if (section != null)
                             {
-                                config.Sections.Add(new SectionEntry { Section = section2 });
+                                config.Sections.Add(new SectionEntry { Section = section });
                             }
                         }
                     }
@@ -316,15 +315,15 @@ public class ConfigManager
     /// </summary>
     private XmlSection LoadFromSignedString(string signedText)
     {
-        int length = signedText.IndexOf('x');
-        if (length < 0)
+        int separator = signedText.IndexOf('x');
+        if (separator < 0)
         {
             return null;
         }
-        string str = signedText.Remove(length);
-        string xmlText = WWW.UnEscapeURL(signedText.Substring(length + 1));
+        string header = signedText.Remove(separator);
+        string xmlText = WWW.UnEscapeURL(signedText.Substring(separator + 1));
         byte[] buffer = Hash(xmlText);
-        byte[] hashFromHeader = CU.e(str);
+        byte[] hashFromHeader = CU.e(header);
         byte[] expectedHash = new byte[SignatureKey.GetOutputBlockSize()];
         SignatureKey.ProcessBlock(hashFromHeader, 0, expectedHash, 0);
         // Accepts only when every hash byte equals the byte at the same index.

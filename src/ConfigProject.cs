@@ -11,7 +11,7 @@ public class ConfigProject
 
 	public static void ForceLoad(bool logErrors = true)
 	{
-        ConfigManager.This.ForceLoad<ConfigProject>("ProjectOptions", null, "Assets/Resources/__CONFIG_PROJECT__.xml", logErrors);
+        ConfigManager.This.ForceLoad<ConfigProject>(ProjectOptionsPath, null, ContentFile, logErrors);
 	}
 
     /// <summary>
@@ -20,7 +20,7 @@ public class ConfigProject
     /// </summary>
     public static TType Get<TType>() where TType : XmlSection
     {
-        ConfigManager.This.Load<ConfigProject>("ProjectOptions", null, "Assets/Resources/__CONFIG_PROJECT__.xml", false, false);
+        ConfigManager.This.Load<ConfigProject>(ProjectOptionsPath, null, ContentFile, false, false);
         TType section;
         if (ConfigManager.This.HasSection<TType>(typeof(ConfigProject)))
         {
