@@ -73,10 +73,9 @@ public abstract class PluginManager : State
 	public void LogReturnParams()
 	{
 		string text = string.Empty;
-		string[] array = ReturnParams;
-		foreach (string text2 in array)
+		foreach (string param in ReturnParams)
 		{
-			text = text + text2 + " ";
+			text = text + param + " ";
 		}
 		PlatformHelper.LogDebug(LogCat.PLUGINS, "return params: " + text);
 	}
@@ -112,7 +111,7 @@ public abstract class PluginManager : State
 				int returnValue = AndroidJNI.AttachCurrentThread();
 				if (returnValue == 0)
 				{
-					string className = packageTemplate.ProductIdentifier + ".AndroidPlugin";
+					string className = packageTemplate.ProductIdentifier + "." + MANAGER_CLASS_NAME;
 					if (AndroidJNI.FindClass(className).ToInt64() != 0L)
 					{
 						using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))

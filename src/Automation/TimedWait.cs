@@ -1,7 +1,6 @@
 using System;
 using G;
 using Support;
-using UnityEngine;
 
 namespace Automation
 {
@@ -21,11 +20,11 @@ namespace Automation
 
 		protected abstract void Evaluate(out bool success, out bool failed, PollContext param);
 
-		protected TimedWait(Type type, float maxTaskDurationInSeconds, string overrideTask = "")
+		protected TimedWait(Type type, float maxTaskDurationInSeconds, string label = "")
 		{
 			TargetType = type;
 			TimeoutSeconds = maxTaskDurationInSeconds;
-			Label = overrideTask;
+			Label = label;
 		}
 
 		protected State FindTarget()
@@ -63,7 +62,7 @@ namespace Automation
 			}
 			else
 			{
-				success = (failed = false);
+				success = failed = false;
 			}
 			if (PlatformHelper.IsTestRun && PlatformHelper.IsAbortRequested())
 			{

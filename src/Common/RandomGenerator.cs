@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace Common {
 /// <summary>
 /// Equal seeds always give equal sequences.
@@ -34,8 +32,8 @@ public class RandomGenerator {
 	}
 
 	public float NextFloat() {
-		float value = ( float )Get();
-		value /= ( ( float )4294967295.0f+1f );
+		float value = Get();
+		value /= 4294967295.0f+1f;
 		return value;
 	}
 

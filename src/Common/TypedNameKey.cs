@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace Common{
 /// <summary>
 /// T appears only as a tag; it never affects the stored Name.

@@ -1,6 +1,3 @@
-using System.Timers;
-using UnityEngine;
-
 namespace Core {
     public abstract class NamedComponentBase : ComponentBase {
         /// <summary>
