@@ -174,16 +174,16 @@ namespace Ads
                 return false;
 
             List<GameObject> sceneObjects = new List<GameObject>(objects.Length);
-            foreach (GameObject gameObject in objects)
+            foreach (GameObject found in objects)
             {
-                AdSlotBase[] slots = gameObject.GetComponents<AdSlotBase>();
+                AdSlotBase[] slots = found.GetComponents<AdSlotBase>();
                 if (slots == null)
                     continue;
 
                 foreach (AdSlotBase slot in slots)
                 {
                     if (!string.IsNullOrEmpty(slot.SceneName) && slot.SceneName.Equals(sceneName))
-                        sceneObjects.Add(gameObject);
+                        sceneObjects.Add(found);
                 }
             }
 
@@ -293,9 +293,9 @@ namespace Ads
             if (objects == null)
                 return false;
 
-            foreach (GameObject gameObject in objects)
+            foreach (GameObject found in objects)
             {
-                AdSlotBase[] slots = gameObject.GetComponents<AdSlotBase>();
+                AdSlotBase[] slots = found.GetComponents<AdSlotBase>();
                 if (slots == null)
                     continue;
 
